@@ -6,10 +6,8 @@ using System.Runtime.CompilerServices ;
 using Torrimex.Toolkit.ExceptionManagement;
 using Torrimex.Toolkit.NetworkTools ;
 using Torrimex.Obdatra.Common ;
-using Torrimex.Obdatra.Server;
 using Torrimex.Obdatra.Logging;
 using Torrimex.Obdatra.TraceLoggingFilters;
-using Torrimex.Obdatra.Navigator.DeviceManagement.Common;
 using Torrimex.Obdatra.DeviceManagement.Common;
 using Torrimex.Obdatra.EventMediatorInterface;
 

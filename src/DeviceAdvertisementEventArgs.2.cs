@@ -11,7 +11,7 @@ namespace Torrimex.Obdatra.DeviceManagement
     /// <summary>
     /// Encapsulates data from an advertisement.
     /// </summary>
-    public class DeviceAdvertisementEventArgs : EventArgs
+    public partial class DeviceAdvertisementEventArgs : EventArgs
     {
         /// <summary>IP Address.</summary>
         public IPAddress IPAddress;
@@ -37,8 +37,6 @@ namespace Torrimex.Obdatra.DeviceManagement
         public bool Ethernet;
         /// <summary>Advertisement free text.</summary>
         public string FreeText;
-        /// <summary>Advertisement URI.</summary>
-        public Uri URI;
         /// <summary>Advertisement name.</summary>
         public string Name;
         /// <summary>Advertisement version.</summary>
@@ -47,7 +45,5 @@ namespace Torrimex.Obdatra.DeviceManagement
         public int Class;
         /// <summary>Advertisement class version.</summary>
         public string ClassVersion;
-        /// <summary>Expire time.</summary>
-        public DateTime ExpiryTime;
     }
 }

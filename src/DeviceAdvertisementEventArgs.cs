@@ -5,7 +5,7 @@ namespace Torrimex.Obdatra.DeviceManagement
     /// <summary>
     /// Extension of the .NET EventArgs object to hodl device advertisement information
     /// </summary>
-    public class DeviceAdvertisementEventArgs : System.EventArgs
+    public partial class DeviceAdvertisementEventArgs : System.EventArgs
     {
         /// <summary>
         /// The UDN of the device. UDN is a globally unique identifier for a device and may be used to identify devices

@@ -15,7 +15,6 @@ using Torrimex.Obdatra.Common ;
 using Torrimex.Obdatra.Logging;
 using Torrimex.Obdatra.TraceLoggingFilters;
 using Torrimex.Toolkit.NetworkTools;
-using Torrimex.Obdatra.Navigator.DeviceManagement.Common;
 using Torrimex.Obdatra.DeviceManagement.Common;
 
 namespace Torrimex.Obdatra.DeviceManagement

@@ -1,0 +1,7 @@
+namespace Torrimex.Obdatra.SounderCommon
+{
+	/// <summary>
+	/// Called when the sounder's noise filter changes.
+	/// </summary>
+	public delegate void NoiseFilterDelegate(SounderNoiseFilter noiseFilter);
+}

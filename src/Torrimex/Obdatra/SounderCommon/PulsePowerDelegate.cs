@@ -1,0 +1,7 @@
+namespace Torrimex.Obdatra.SounderCommon
+{
+	/// <summary>
+	/// Called when the sounder's pulse power changes.
+	/// </summary>
+	public delegate void PulsePowerDelegate(SounderPulsePower pulsePower);
+}

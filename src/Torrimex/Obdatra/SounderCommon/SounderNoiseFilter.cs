@@ -1,0 +1,10 @@
+namespace Torrimex.Obdatra.SounderCommon
+{
+	/// <summary>
+	/// A sounder setting of ISounderService; its values belong to the sounder, which this library
+	/// does not hold.
+	/// </summary>
+	public enum SounderNoiseFilter
+	{
+	}
+}
