@@ -266,6 +266,7 @@ namespace Torrimex.Obdatra.DeviceManagement
 					{
 
                         SearchParameters searchParameters = new SearchParameters(address, "ssdp:all");
+                        searchParameters.MaximumWait = UPNPMaximumWait;
 						Socket socket = null ;
 						Timer searchTimer = null ;
 						searchParameters.SearchComplete = false;

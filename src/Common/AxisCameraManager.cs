@@ -425,7 +425,7 @@ namespace Torrimex.Obdatra.DeviceManagement.Common
 
                         foreach (AxisCamera anAxisCamera in this._AxisCameraList.Values)
                         {
-                            if (anAxisCamera.IPAddress == ipAddress)
+                            if (Equals(anAxisCamera.IPAddress, ipAddress))
                             {
                                 aSerialNumberList.Add(anAxisCamera.SerialNumber);
                             }
