@@ -8,14 +8,26 @@ namespace Torrimex.Obdatra.Common
 	public static class ThreadKiller
 	{
 		/// <summary>
-		/// Interrupts the thread, so that it ends at its next wait or sleep, and clears the reference.
+		/// Clears the reference and interrupts the thread at its waits and sleeps until it ends: like
+		/// an abort, an interrupt that the thread's code catches comes again.
 		/// </summary>
 		public static void Kill(ref Thread thread)
 		{
-			if (thread != null)
+			Thread killed = thread;
+			thread = null;
+			if (killed != null)
 			{
-				thread.Interrupt();
-				thread = null;
+				Thread killer = new Thread(delegate()
+				{
+					do
+					{
+						killed.Interrupt();
+					}
+					while (!killed.Join(100));
+				});
+				killer.Name = "ThreadKiller";
+				killer.IsBackground = true;
+				killer.Start();
 			}
 		}
 	}
