@@ -43,11 +43,11 @@ namespace Obdatra.DeviceManagement.Tests
 		private static void CleanAfter(OP30Device keypad, int milliseconds)
 		{
 			keypad.IsDirty = true;
-			ThreadPool.QueueUserWorkItem(delegate
+			new Thread(delegate()
 			{
 				Thread.Sleep(milliseconds);
 				keypad.IsDirty = false;
-			});
+			}).Start();
 		}
 
 		[Fact]
