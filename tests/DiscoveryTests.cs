@@ -20,6 +20,7 @@ namespace Obdatra.DeviceManagement.Tests
 		public readonly AxisCameraStandIn CameraP1311 = new AxisCameraStandIn("AXIS P1311 - 00408C001311", "P1311", "00408C001311", "uuid:Upnp-P1311-1_0-00408C001311", IPAddress.Parse("192.0.2.13"));
 		public readonly AxisCameraStandIn MediaServer = new AxisCameraStandIn("Media server", "MS1", "MS0001", "uuid:media-server-0001", IPAddress.Parse("192.0.2.14"));
 		public readonly ConcurrentQueue<string> Published = new ConcurrentQueue<string>();
+		public readonly ConcurrentQueue<string> Removed = new ConcurrentQueue<string>();
 
 		public CameraNetwork()
 		{
@@ -28,6 +29,10 @@ namespace Obdatra.DeviceManagement.Tests
 				if (args is AxisCameraAddedEventArgs)
 				{
 					Published.Enqueue((string)args.Arguments[0]);
+				}
+				if (args is AxisCameraRemovedEventArgs)
+				{
+					Removed.Enqueue((string)args.Arguments[0]);
 				}
 			};
 		}
@@ -88,11 +93,13 @@ namespace Obdatra.DeviceManagement.Tests
 			AxisCameraManager.Instance.RemoveUnpingableCameras();
 
 			Assert.Equal(new[] { "00408C000211", "00408C001311" }, Serials());
+			Assert.Equal(new[] { "00408C000241-1", "00408C000241-2", "00408C000241-3", "00408C000241-4" }, _Network.Removed.OrderBy(serial => serial));
 
 			_Network.Camera211.Dispose();
 
 			Assert.True(Wait.Until(() => Serials().Length == 1, 10), "the timer keeps " + string.Join(",", Serials()));
 			Assert.Equal(new[] { "00408C001311" }, Serials());
+			Assert.Equal("00408C000211", _Network.Removed.Last());
 		}
 
 		[Fact]
@@ -106,6 +113,7 @@ namespace Obdatra.DeviceManagement.Tests
 			try
 			{
 				Assert.True(Wait.Until(() => Serials().Length == 0, 10), "still listed: " + string.Join(",", Serials()));
+				Assert.Equal("00408C001311", _Network.Removed.Last());
 			}
 			finally
 			{

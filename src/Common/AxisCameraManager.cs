@@ -221,6 +221,10 @@ namespace Torrimex.Obdatra.DeviceManagement.Common
 				_CheckDeviceAvailabilityTimer.Stop();
                 lock (this._AxisCameraList)
                 {
+                    foreach (string aSerialNumber in this._AxisCameraList.Keys)
+                    {
+                        EventMediatorFacade.Publish(new AxisCameraRemovedEventArgs(aSerialNumber));
+                    }
                     this._AxisCameraList.Clear();
                 }
 			}
@@ -417,8 +421,6 @@ namespace Torrimex.Obdatra.DeviceManagement.Common
 
                 if (!canpingIPAddress)
                 {
-                    // Cameras dropped here publish no AxisCameraRemovedEventArgs, unlike
-                    // RemoveAxisCamera.
                     lock (this._AxisCameraList)
                     {
                         List<string> aSerialNumberList = new List<string>();
@@ -433,7 +435,7 @@ namespace Torrimex.Obdatra.DeviceManagement.Common
 
                         foreach (string aSerialNumber in aSerialNumberList)
                         {
-                            this._AxisCameraList.Remove(aSerialNumber);
+                            RemoveAxisCamera(aSerialNumber);
                         }
 
                     }
