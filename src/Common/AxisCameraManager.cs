@@ -169,10 +169,14 @@ namespace Torrimex.Obdatra.DeviceManagement.Common
 			finally 
 			{
                 // Restarting only while the network is up stops cameras from being dropped merely
-                // because the link is down.
-                if (NetworkAvailabilityHandler.Instance.IsNetworkAvailable)
+                // because the link is down. Dispose clears the timer under the same lock, so a pass
+                // that ends after shutdown leaves it stopped.
+                lock(this)
 				{
-                    _CheckDeviceAvailabilityTimer.Start();
+                    if (_CheckDeviceAvailabilityTimer != null && NetworkAvailabilityHandler.Instance.IsNetworkAvailable)
+					{
+                        _CheckDeviceAvailabilityTimer.Start();
+					}
 				}
 			}
 		}
