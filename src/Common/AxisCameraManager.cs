@@ -254,6 +254,7 @@ namespace Torrimex.Obdatra.DeviceManagement.Common
 			// A null result, meaning no DEVICE element or a parse failure, means the advertisement
 			// is ignored.
 			UPnPDevice aUPnPDevice = DeviceDescriptionDocumentReader.ParseDeviceDescriptionDocument(sr, args.ExpiryTime);
+			documentResponse.Close();
 			if (aUPnPDevice == null)
 			{
 				return;
