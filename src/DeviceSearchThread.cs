@@ -155,6 +155,9 @@ namespace Torrimex.Obdatra.DeviceManagement
 		{
             _RemoteEndPoint = new IPEndPoint(myUPnPMulticastEndPoint.Address, myUPnPMulticastEndPoint.Port);
 			_NetworkAvailabilityHandler = NetworkAvailabilityHandler.Instance ;
+			// Removed first, so that Initialise called again subscribes each handler only once.
+			_NetworkAvailabilityHandler.NetworkAvailable -= new NetworkAvailabilityHandler.AvailabilityChangedHandler(this.HandleNetworkAvailable);
+			_NetworkAvailabilityHandler.NetworkUnavailable -= new NetworkAvailabilityHandler.AvailabilityChangedHandler(this.HandleNetworkUnavailable);
 			_NetworkAvailabilityHandler.NetworkAvailable += new NetworkAvailabilityHandler.AvailabilityChangedHandler(this.HandleNetworkAvailable);
 			_NetworkAvailabilityHandler.NetworkUnavailable += new NetworkAvailabilityHandler.AvailabilityChangedHandler(this.HandleNetworkUnavailable);
 
@@ -171,18 +174,21 @@ namespace Torrimex.Obdatra.DeviceManagement
 		{
 			myKeepRunning = true;
 
-			// A thread is only created when none is held; after Shutdown the field is cleared by
-			// ThreadKiller.Kill, so a fresh thread is made on the next availability.
-			if ( myListeningThread == null)
+			// A thread is only created when none is held or the one held has ended; after Shutdown
+			// the field is cleared by ThreadKiller.Kill, so a fresh thread is made on the next
+			// availability. A listener that is still running is left as it is.
+			if ( myListeningThread == null || !myListeningThread.IsAlive)
 			{
 				myListeningThread = new Thread(new ThreadStart(this.UPNPSearchOnAddress));
 				myListeningThread.Name = "UPnP Search Listener";
 				myListeningThread.IsBackground = true;
 				
 			}
+			else
+			{
+				return;
+			}
 
-			// Start is also called when the field already holds a thread, and Thread.Start throws
-			// on a thread that was already started.
 			myListeningThread.Start();
 			TraceLogFilters.DeviceSearch.WriteLine(TraceLevel.Info, "UPnP Search Listener started up");
 

@@ -155,6 +155,7 @@ namespace Obdatra.DeviceManagement.Tests
 			string[] addresses = IPAddressListHelper.IPAddressList.Append(IPAddress.Loopback).Select(address => address.ToString()).ToArray();
 
 			search.Initialise();
+			search.Initialise();
 			Assert.Equal(1, started);
 			// The camera manager's search, shut down by the test before, may still hold the lock
 			// until its current address is searched.
