@@ -323,12 +323,11 @@ namespace Torrimex.Obdatra.DeviceManagement
 								
 										// ensure we don't go beyond the end of the receive buffer!
                                         int nRead = numBytes < data.Length ? numBytes : data.Length;
-										// A datagram over 512 bytes leaves the whole thread method
-										// at once; the finally blocks still dispose the timer and
-										// close the socket.
+										// A datagram over 512 bytes is skipped, and the search goes
+										// on with the next one.
 										if (nRead>512) // OH&S don't x date w/ huge datagrams (packets)
 										{
-											return ;
+											continue ;
 										}
 										if (nRead > 0)
 										{

@@ -152,6 +152,8 @@ namespace Obdatra.DeviceManagement.Tests
 			search.ThreadStopped += (sender, args) => stopped++;
 			search.DeviceDiscovered += (sender, args) => devices.Enqueue(args);
 			search.ServiceDiscovered += (sender, args) => services.Enqueue(args);
+			// Its replies are longer than 512 bytes: the search skips them and goes on.
+			using AxisCameraStandIn longReplies = new AxisCameraStandIn("AXIS M1011", "M1011", "00408C001011", "uuid:" + new string('1', 400), IPAddress.Parse("192.0.2.15"));
 			string[] addresses = IPAddressListHelper.IPAddressList.Append(IPAddress.Loopback).Select(address => address.ToString()).ToArray();
 
 			search.Initialise();
