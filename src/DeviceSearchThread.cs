@@ -361,9 +361,9 @@ namespace Torrimex.Obdatra.DeviceManagement
 						{
 							throw taex ;
 						}
-						catch
+						catch(Exception ex)
 						{
-
+							ExceptionManager.Publish( new DeviceManagementException( "Error searching for devices..", ex )) ;
 						}
 						finally
 						{
