@@ -39,7 +39,7 @@ namespace Torrimex.Obdatra.DeviceManagement
 					switch (myReader.NodeType)	// Tag type
 					{
 						case XmlNodeType.Element:
-							switch (myReader.Name.ToUpper())
+							switch (myReader.Name.ToUpperInvariant())
 							{
 								// Only the first DEVICE element is returned; nested devices are
 								// gathered inside it through DEVICELIST.
@@ -125,7 +125,7 @@ namespace Torrimex.Obdatra.DeviceManagement
 				switch (myReader.NodeType)
 				{
 					case XmlNodeType.Element:
-						switch (myReader.Name.ToUpper())
+						switch (myReader.Name.ToUpperInvariant())
 						{
 							case "DEVICELIST":
 								ParseDeviceList(uPnPDevice, myReader);
@@ -178,7 +178,7 @@ namespace Torrimex.Obdatra.DeviceManagement
 						break;
 					case XmlNodeType.EndElement:
 						// End of the device node
-						if (myReader.Name.ToUpper().Equals("DEVICE"))
+						if (myReader.Name.ToUpperInvariant().Equals("DEVICE"))
 							return uPnPDevice;
 						break;
 				}
@@ -200,7 +200,7 @@ namespace Torrimex.Obdatra.DeviceManagement
 				switch (myReader.NodeType)
 				{
 					case XmlNodeType.Element:
-						if (myReader.Name.ToUpper().Equals("DEVICE"))
+						if (myReader.Name.ToUpperInvariant().Equals("DEVICE"))
 						{
 							// This recursion lets device lists nest to any depth.
 							UPnPDevice newUPnPDevice = ParseDevice(myReader);
@@ -210,7 +210,7 @@ namespace Torrimex.Obdatra.DeviceManagement
 						break;
 					case XmlNodeType.EndElement:
 						// End of the device list node..
-						if (myReader.Name.ToUpper().Equals("DEVICELIST"))
+						if (myReader.Name.ToUpperInvariant().Equals("DEVICELIST"))
 							return;
 						break;
 				}
@@ -229,7 +229,7 @@ namespace Torrimex.Obdatra.DeviceManagement
 				switch (myReader.NodeType)
 				{
 					case XmlNodeType.Element:
-						if (myReader.Name.ToUpper().Equals("SERVICE"))
+						if (myReader.Name.ToUpperInvariant().Equals("SERVICE"))
 						{
 							UPnPService newUPnPService = ParseService(myReader);
 							if (newUPnPService != null)
@@ -238,7 +238,7 @@ namespace Torrimex.Obdatra.DeviceManagement
 						break;
 					case XmlNodeType.EndElement:
 						// End of the service list node..
-						if (myReader.Name.ToUpper().Equals("SERVICELIST"))
+						if (myReader.Name.ToUpperInvariant().Equals("SERVICELIST"))
 							return;
 						break;
 				}
@@ -262,7 +262,7 @@ namespace Torrimex.Obdatra.DeviceManagement
 				{
 					case XmlNodeType.Element:
 						// Found an element child
-						switch (myReader.Name.ToUpper())
+						switch (myReader.Name.ToUpperInvariant())
 						{
 							case "SERVICETYPE":
 								uPnPService.ServiceType = myReader.ReadString();
@@ -274,7 +274,7 @@ namespace Torrimex.Obdatra.DeviceManagement
 						break;
 					case XmlNodeType.EndElement:
 						// End of the service node..
-						switch(myReader.Name.ToUpper())
+						switch(myReader.Name.ToUpperInvariant())
 						{
 							case "SERVICE":
 								return uPnPService;

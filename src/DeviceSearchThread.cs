@@ -536,7 +536,7 @@ namespace Torrimex.Obdatra.DeviceManagement
                             string[] keyValuePair = new[] { ssdpExtensionString.Substring(0 ,index).Trim(),ssdpExtensionString.Substring(index+1,ssdpExtensionString.Length-(index+1)).Trim() };
 						    // Keys are upper-cased, so USN, LOCATION, ST and CACHE-CONTROL match
 						    // whatever case the device sent; a repeated header makes Add throw.
-						    ssdpMessage.Add(keyValuePair[0].ToUpper() , keyValuePair[1]);
+						    ssdpMessage.Add(keyValuePair[0].ToUpperInvariant() , keyValuePair[1]);
 					    }
 					}
 				}
