@@ -60,6 +60,7 @@ namespace Torrimex.Obdatra.DeviceManagement
 							break;
 					}
 				}
+				CloseXmlTextReader(myReader, source);
 			}
 			catch (ThreadInterruptedException iEx)
 			{
