@@ -343,8 +343,12 @@ namespace Torrimex.Obdatra.DeviceManagement
                     // light property calls act on it as well.
                     _selectedKeypad = pbOP30Selected;
                     TimerCallback pbCallback = new TimerCallback(IdentifyKeypadTick);
-                    // A new timer replaces the field without disposing any earlier one. An
-                    // identify already in progress keeps ticking against the same shared counters.
+                    // An identify already in progress is stopped first, so only one timer ticks
+                    // against the shared counters; the new one carries on from them.
+                    if (_timerIdentify != null)
+                    {
+                        _timerIdentify.Dispose();
+                    }
                     _timerIdentify = new Timer(pbCallback, null, 0, 500);
                 }
             }
@@ -366,6 +370,11 @@ namespace Torrimex.Obdatra.DeviceManagement
             TimerCallback pbCallback = new TimerCallback(IdentifyKeypadsTick);
             // Due time 0 makes the first tick run at once, and it then repeats every 500 ms.
             // Keeping the timer in a field holds a reference so it is not collected while running.
+            // An identify already in progress is stopped first, as in IdentifyKeypad.
+            if (_timerIdentify != null)
+            {
+                _timerIdentify.Dispose();
+            }
             _timerIdentify = new Timer(pbCallback, null, 0, 500);
         }
 

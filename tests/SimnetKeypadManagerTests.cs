@@ -128,6 +128,15 @@ namespace Obdatra.DeviceManagement.Tests
 				Assert.Contains(((byte)0, (sbyte)0), seen);
 				Assert.Equal(((byte)0, (sbyte)0), last);
 				Assert.InRange(lastChange, 4, 5.5);
+
+				// An identify started while another runs takes its place: the keypad is still
+				// left quiet after about five seconds.
+				Manager.IdentifyKeypad("1003");
+				Manager.IdentifyKeypad("1003");
+				Thread.Sleep(6000);
+				(byte, sbyte) settled = (keypad.Sound, keypad.LightIntensity);
+				Assert.Equal(((byte)0, (sbyte)0), settled);
+				Assert.False(Wait.Until(() => (keypad.Sound, keypad.LightIntensity) != settled, 1.5), "still flashing");
 			}, keypad);
 		}
 
