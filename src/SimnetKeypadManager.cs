@@ -2091,17 +2091,17 @@ namespace Torrimex.Obdatra.DeviceManagement
         /// <returns>Attribute value.</returns>
         private object GetSettingFromObject(object prObjectOfInterest, string prAttributeName)
         {
+            PropertyInfo info = null;
             try
             {
                 // Looks up a public instance property on the runtime type, so the name must match
                 // exactly, including case.
-                PropertyInfo info = prObjectOfInterest.GetType().GetProperty(prAttributeName);
+                info = prObjectOfInterest.GetType().GetProperty(prAttributeName);
 
                 if (info == null)
                 {
-                    // On a missing property or any exception a plain new object is returned
-                    // instead of null. Callers that unbox to sbyte or uint then get an
-                    // InvalidCastException rather than a default value.
+                    // On a missing property a plain new object is returned instead of null.
+                    // Callers that unbox to sbyte or uint then get an InvalidCastException.
                     return new object();
                 }
 
@@ -2112,6 +2112,12 @@ namespace Torrimex.Obdatra.DeviceManagement
 
             catch (Exception)
             {
+            }
+            // A property whose read fails, such as on a device error, gives its type's default
+            // value, so callers that unbox it read 0.
+            if (info != null && info.PropertyType.IsValueType)
+            {
+                return Activator.CreateInstance(info.PropertyType);
             }
             return new object();
         }

@@ -50,6 +50,21 @@ namespace Obdatra.DeviceManagement.Tests
 			}).Start();
 		}
 
+		/// <summary>A keypad that answers a read of its sound level with a device error.</summary>
+		private sealed class KeypadWithReadError : Nmea2000Device, IOP30Device
+		{
+			public KeypadWithReadError(byte nmea2000Address, uint nmea2000UniqueId) : base(nmea2000Address, "OP30")
+			{
+				Nmea2000UniqueId = nmea2000UniqueId;
+			}
+
+			public uint Nmea2000UniqueId { get; }
+			public sbyte SoundVolume { get { throw new OP30Exception("SimNet error 24"); } set {} }
+			public sbyte LightIntensity { get; set; }
+			public bool IsDirty { get { return false; } }
+			public void PlaySound(byte sound, byte duration) {}
+		}
+
 		[Fact]
 		public void FindsASelectedKeypadAndAdjustsItsLevels()
 		{
@@ -83,7 +98,11 @@ namespace Obdatra.DeviceManagement.Tests
 
 				Manager.SelectedKeypadID = "1999";
 				Assert.Equal(0, Manager.KeypadLightLevel);
-			}, keypad);
+
+				// A level that the keypad fails to report reads as 0.
+				Manager.SelectedKeypadID = "1006";
+				Assert.Equal(0, Manager.KeypadSoundLevel);
+			}, keypad, new KeypadWithReadError(35, 1006));
 		}
 
 		[Fact]
