@@ -462,14 +462,14 @@ namespace Torrimex.Obdatra.DeviceManagement
                     _toggleIdentify = false;
                     // The sound is started and the light is set to 100 in the same tick, so beep
                     // and flash stay in step.
-                    _selectedKeypad.PlaySound((byte)1, (byte)2);
+                    _selectedKeypad.PlaySound(1, 2);
                     ApplySettingToKeypad(_selectedKeypad, "LightIntensity", "100");
                 }
 
                 else
                 {
                     _toggleIdentify = true;
-                    _selectedKeypad.PlaySound((byte)0, (byte)0);
+                    _selectedKeypad.PlaySound(0, 0);
                     // The light is set twice, once directly on the device and once through the
                     // dirty-waiting reflection path.
                     _selectedKeypad.LightIntensity = 0;
@@ -573,7 +573,7 @@ namespace Torrimex.Obdatra.DeviceManagement
 
                     foreach (Navico.OP30.IOP30Device p in this._keypadsToIdentify)
                     {
-                        p.PlaySound((byte)1, (byte)2);
+                        p.PlaySound(1, 2);
                         this.ApplySettingToKeypad(p,
                             "LightIntensity", "100");
                     }
@@ -584,7 +584,7 @@ namespace Torrimex.Obdatra.DeviceManagement
                     this._toggleIdentify = true;
                     foreach (Navico.OP30.IOP30Device p in this._keypadsToIdentify)
                     {
-                        p.PlaySound((byte)0, (byte)0);
+                        p.PlaySound(0, 0);
                         this.ApplySettingToKeypad(p,
                             "LightIntensity", "0");
                     }
