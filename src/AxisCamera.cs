@@ -44,21 +44,17 @@ namespace Torrimex.Obdatra.DeviceManagement
         private string GetIPAddressString(string deviceURI)
         {
 	        int startIndex, endIndex;
-	        string stringToParse ;
-	        string ipAddressString ;
 	        // device URI
 	        // http://10.1.1.123:80/desc
-	        stringToParse = deviceURI;
 	        // When "://" is missing, IndexOf gives -1 and the start becomes 2, so the result is
 	        // not a host.
-	        startIndex = stringToParse.IndexOf("://") + "://".Length ;
-	        endIndex = stringToParse.IndexOfAny( new char[]{ '/' , ':'} , startIndex);
+	        startIndex = deviceURI.IndexOf("://") + "://".Length ;
+	        endIndex = deviceURI.IndexOfAny( new char[]{ '/' , ':'} , startIndex);
 	        if (endIndex < 0)
 	        {
-	            endIndex = stringToParse.Length;
+	            endIndex = deviceURI.Length;
 	        }
-	        ipAddressString = deviceURI.Substring(startIndex , endIndex - startIndex);
-	        return ipAddressString;
+	        return deviceURI.Substring(startIndex , endIndex - startIndex);
 
 
         }

@@ -258,8 +258,7 @@ namespace Torrimex.Obdatra.DeviceManagement
 
 			while (myReader.Read())
 			{
-				XmlNodeType nType = myReader.NodeType;
-				switch (nType)
+				switch (myReader.NodeType)
 				{
 					case XmlNodeType.Element:
 						// Found an element child

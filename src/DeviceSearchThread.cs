@@ -533,10 +533,9 @@ namespace Torrimex.Obdatra.DeviceManagement
 						    }
 
 						    // generic header/value -- add to a neutral dictionary
-                            string[] keyValuePair = new[] { ssdpExtensionString.Substring(0 ,index).Trim(),ssdpExtensionString.Substring(index+1,ssdpExtensionString.Length-(index+1)).Trim() };
 						    // Keys are upper-cased, so USN, LOCATION, ST and CACHE-CONTROL match
 						    // whatever case the device sent; a repeated header makes Add throw.
-						    ssdpMessage.Add(keyValuePair[0].ToUpperInvariant() , keyValuePair[1]);
+						    ssdpMessage.Add(ssdpExtensionString.Substring(0 ,index).Trim().ToUpperInvariant() , ssdpExtensionString.Substring(index+1,ssdpExtensionString.Length-(index+1)).Trim());
 					    }
 					}
 				}

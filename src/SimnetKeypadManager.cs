@@ -2105,9 +2105,7 @@ namespace Torrimex.Obdatra.DeviceManagement
                     return new object();
                 }
 
-                object result = info.GetValue(prObjectOfInterest, null);
-
-                return result;
+                return info.GetValue(prObjectOfInterest, null);
             }
 
             catch (Exception)

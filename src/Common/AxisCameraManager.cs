@@ -411,8 +411,6 @@ namespace Torrimex.Obdatra.DeviceManagement.Common
         /// </summary>
         public void RemoveUnpingableCameras()
         {
-            bool canpingIPAddress=true;
-
             foreach (IPAddress ipAddress in this.GetAxisCameraIPAddresses())
             {
                 // check that network is still present
@@ -422,9 +420,7 @@ namespace Torrimex.Obdatra.DeviceManagement.Common
                 }
 
                 // if the camera can no longer be pinged remove it
-                canpingIPAddress = this.CanPing(ipAddress);
-
-                if (!canpingIPAddress)
+                if (!this.CanPing(ipAddress))
                 {
                     lock (this._AxisCameraList)
                     {
