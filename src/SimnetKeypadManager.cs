@@ -960,7 +960,7 @@ namespace Torrimex.Obdatra.DeviceManagement
             // An empty list is replaced by one placeholder row, key INDEX_NO_DATA_SOURCES with the
             // translated "None", so the UI always gets at least one row. The setters ignore that
             // key.
-            if (rows <= 0)
+            if (rows <= UPPER_BOUND_THRESHOLD)
             {
                 // Rows always have two columns: column 0 holds the key and column 1 the display
                 // text.
@@ -1077,7 +1077,7 @@ namespace Torrimex.Obdatra.DeviceManagement
             string[,] devices = _dataSourceManager.GetDevicesWaterSpeed();
 
             int rows = devices.GetLength(0);
-            if (rows <= 0)
+            if (rows <= UPPER_BOUND_THRESHOLD)
             {
                 devices = new string[1, 2];
                 devices[0, 0] = INDEX_NO_DATA_SOURCES;
@@ -1192,7 +1192,7 @@ namespace Torrimex.Obdatra.DeviceManagement
             string[,] devices = _dataSourceManager.GetDevicesPosition();
 
             int rows = devices.GetLength(0);
-            if (rows <= 0)
+            if (rows <= UPPER_BOUND_THRESHOLD)
             {
                 devices = new string[1, 2];
                 devices[0, 0] = INDEX_NO_DATA_SOURCES;
@@ -1302,7 +1302,7 @@ namespace Torrimex.Obdatra.DeviceManagement
             string[,] devices = _dataSourceManager.GetDevicesWindApparent();
 
             int rows = devices.GetLength(0);
-            if (rows <= 0)
+            if (rows <= UPPER_BOUND_THRESHOLD)
             {
                 devices = new string[1, 2];
                 devices[0, 0] = INDEX_NO_DATA_SOURCES;
@@ -1412,7 +1412,7 @@ namespace Torrimex.Obdatra.DeviceManagement
             string[,] devices = _dataSourceManager.GetDevicesWindCalculated();
 
             int rows = devices.GetLength(0);
-            if (rows <= 0)
+            if (rows <= UPPER_BOUND_THRESHOLD)
             {
                 devices = new string[1, 2];
                 devices[0, 0] = INDEX_NO_DATA_SOURCES;
@@ -1522,7 +1522,7 @@ namespace Torrimex.Obdatra.DeviceManagement
             string[,] devices = _dataSourceManager.GetDevicesDepth();
 
             int rows = devices.GetLength(0);
-            if (rows <= 0)
+            if (rows <= UPPER_BOUND_THRESHOLD)
             {
                 devices = new string[1, 2];
                 devices[0, 0] = INDEX_NO_DATA_SOURCES;
@@ -1632,7 +1632,7 @@ namespace Torrimex.Obdatra.DeviceManagement
             string[,] devices = _dataSourceManager.GetDevicesTemperature();
 
             int rows = devices.GetLength(0);
-            if (rows <= 0)
+            if (rows <= UPPER_BOUND_THRESHOLD)
             {
                 devices = new string[1, 2];
                 devices[0, 0] = INDEX_NO_DATA_SOURCES;
@@ -1742,7 +1742,7 @@ namespace Torrimex.Obdatra.DeviceManagement
             string[,] devices = _dataSourceManager.GetDevicesEnvironment();
 
             int rows = devices.GetLength(0);
-            if (rows <= 0)
+            if (rows <= UPPER_BOUND_THRESHOLD)
             {
                 devices = new string[1, 2];
                 devices[0, 0] = INDEX_NO_DATA_SOURCES;
@@ -1852,7 +1852,7 @@ namespace Torrimex.Obdatra.DeviceManagement
             string[,] devices = _dataSourceManager.GetDevicesDistanceLog();
 
             int rows = devices.GetLength(0);
-            if (rows <= 0)
+            if (rows <= UPPER_BOUND_THRESHOLD)
             {
                 devices = new string[1, 2];
                 devices[0, 0] = INDEX_NO_DATA_SOURCES;
