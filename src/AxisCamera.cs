@@ -99,16 +99,16 @@ namespace Torrimex.Obdatra.DeviceManagement
     public class AxisCameraAddedEventArgs : PublishableEventArgs
     {
         /// <summary>
-        /// The camera name travels as the only element of the published argument array.
+        /// The camera's serial number travels as the only element of the published argument array.
         /// </summary>
-        public AxisCameraAddedEventArgs(string cameraName) : base(new object[] { cameraName }) 
+        public AxisCameraAddedEventArgs(string serialNumber) : base(new object[] { serialNumber }) 
         { }
     }
 
     [Serializable]
     public class AxisCameraRemovedEventArgs : PublishableEventArgs
     {
-        public AxisCameraRemovedEventArgs(string cameraName) : base(new object[] { cameraName }) 
+        public AxisCameraRemovedEventArgs(string serialNumber) : base(new object[] { serialNumber }) 
         { }
     }
 }
